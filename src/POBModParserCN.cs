@@ -141,12 +141,11 @@ namespace POBModParserCN
                             }
                             else
                             {
+                                // An untranslated key keeps the line as it was; only a
+                                // non-blank key is reported in 未处理.json.
+                                sw_parser.Write(before + key + after + "\n");
                                 if (key.Trim().Length > 0)
                                 {
-                                    // An untranslated key keeps the line as it was, but a line
-                                    // whose key is blank or whitespace is not written at all, so
-                                    // it disappears from the output.
-                                    sw_parser.Write(before + key + after + "\n");
                                     // The key is put in the JSON text unescaped, so a key holding
                                     // a quote or backslash makes that entry unreadable when it is
                                     // loaded back as a lookup line.

@@ -60,7 +60,7 @@ namespace POBModParserCN.Tests
                 ("英汉对照.json", "{\"en\":\"strength\",\"cn\":\"力\"}\n{\"en\":\"life\",\"cn\":\"生命\"}\n"
                     + "{\"en\":\"strength\",\"cn\":\"力量\"}\nnot json\n"),
                 ("ModParser-3_0.lua", "local modNameList = {\n\t[\"strength\"] = \"Str\",\n\t[\"mana\"] = \"Mana\",\n"
-                    + "}\n"));
+                    + "\t[\"\"] = 2,\n}\n"));
             Assert.Contains(">> 加载时发现重复：strength", output);
             Assert.Contains("【加载汉化对照数量】：2", output);
             Assert.Equal(new[]
@@ -68,6 +68,7 @@ namespace POBModParserCN.Tests
                 "local modNameList = {",
                 "\t[\"力量\"] = \"Str\", --备注：strength",
                 "\t[\"mana\"] = \"Mana\",",
+                "\t[\"\"] = 2,",
                 "}",
             }, Lines(dir, "处理_ModParser-3_0.lua"));
             Assert.Equal(new[] { "{ \"en\":\"mana\",\"cn\":\"\"}" }, Lines(dir, "未处理.json"));
