@@ -146,10 +146,9 @@ namespace POBModParserCN
                                 sw_parser.Write(before + key + after + "\n");
                                 if (key.Trim().Length > 0)
                                 {
-                                    // The key is put in the JSON text unescaped, so a key holding
-                                    // a quote or backslash makes that entry unreadable when it is
-                                    // loaded back as a lookup line.
-                                    listNoHandle.Add("{ \"en\":\""+key+"\",\"cn\":\"\"}");
+                                    // The key is written as a JSON string, so the entry loads
+                                    // back as the same key when added to the lookup file.
+                                    listNoHandle.Add("{ \"en\":"+JsonConvert.ToString(key)+",\"cn\":\"\"}");
                                 }
                                 
                             }

@@ -92,16 +92,21 @@ namespace POBModParserCN.Tests
         [Fact]
         public void ReportsUntranslatedKeysShortestFirstInLookupFormat()
         {
-            string lua = "\t[\"long key\"] = 1,\n\t[\"k\"] = 2,\n\t[\"mid\"] = 4,\n";
+            string lua = "\t[\"long key\"] = 1,\n\t[\"a\\\"b\"] = 3,\n\t[\"k\"] = 2,\n\t[\"mid\"] = 4,\n";
             var (dir, _) = Run("\n", ("英汉对照.json", ""), ("ModParser-3_0.lua", lua));
             string[] report = Lines(dir, "未处理.json");
             Assert.Equal(new[]
             {
                 "{ \"en\":\"k\",\"cn\":\"\"}",
                 "{ \"en\":\"mid\",\"cn\":\"\"}",
+                "{ \"en\":\"a\\\\\\\"b\",\"cn\":\"\"}",
                 "{ \"en\":\"long key\",\"cn\":\"\"}",
             }, report);
 
+            // The report line, filled in and given back as the lookup file, translates its key.
+            File.WriteAllText(Path.Combine(dir, "英汉对照.json"), report[2].Replace("\"cn\":\"\"", "\"cn\":\"引号\""));
+            RunIn(dir, "\n");
+            Assert.Contains("\t[\"引号\"] = 3, --备注：a\\\"b", Lines(dir, "处理_ModParser-3_0.lua"));
         }
 
         [Fact]
