@@ -121,16 +121,15 @@ namespace POBModParserCN
                     foreach (string line in parserLines)
                     {
                         string toWrite = line;
-                        // Only a line holding both [" and "] is a candidate for translation; every
-                        // other line is copied unchanged and checked for a table opener.
-                        if (line.Contains("[\"") && (line.Contains("\"]")))
+                        // Only a line holding [" with a "] after it is a candidate for translation;
+                        // every other line is copied unchanged and checked for a table opener.
+                        if (line.Contains("[\"") && line.IndexOf("\"]", line.IndexOf("[\"") + "[\"".Length) >= 0)
                         {
                             string before = line.Substring(0, line.IndexOf("[\"") + "[\"".Length);
-                            // The key is the text between the first [" and the first "] on the
-                            // line; if "] comes before [" the length goes negative and Substring
-                            // throws, ending the run.
-                            string key = line.Substring(line.IndexOf("[\"") + "[\"".Length, line.IndexOf("\"]") - line.IndexOf("[\"") - "[\"".Length);
-                            string after = line.Substring(line.IndexOf("\"]"), (line.Length - line.IndexOf("\"]")));
+                            // The key is the text between the first [" and the first "] after it.
+                            int keyEnd = line.IndexOf("\"]", line.IndexOf("[\"") + "[\"".Length);
+                            string key = line.Substring(line.IndexOf("[\"") + "[\"".Length, keyEnd - line.IndexOf("[\"") - "[\"".Length);
+                            string after = line.Substring(keyEnd, (line.Length - keyEnd));
                             if (map_ycdy.ContainsKey(key))
                             {
                                 // The Lua line's own "\n" ending plus an appended comment holding
@@ -289,13 +288,12 @@ namespace POBModParserCN
             Console.ReadKey();
         }
         /// <summary>
-        /// Reads every line as UTF-8 with line endings removed; the reader is never disposed, so
-        /// the file stays open until it is finalized.
+        /// Reads every line as UTF-8 with line endings removed.
         /// </summary>
         public static List<string> ReadFile(string filename)
         {
             List<string> li = new List<string>();
-            StreamReader sr = new StreamReader(filename, Encoding.UTF8);
+            using StreamReader sr = new StreamReader(filename, Encoding.UTF8);
             string str;
             while ((str = sr.ReadLine()) != null)
             {
@@ -309,7 +307,7 @@ namespace POBModParserCN
         /// </summary>
         public static string ReadFileFirstLine(string filename)
         {
-            StreamReader sr = new StreamReader(filename, Encoding.UTF8);
+            using StreamReader sr = new StreamReader(filename, Encoding.UTF8);
             string str;
             while ((str = sr.ReadLine()) != null)
             {
