@@ -120,7 +120,6 @@ namespace POBModParserCN
                     List<string> parserLines = ReadFile(filename);
                     foreach (string line in parserLines)
                     {
-                        string toWrite = line;
                         // Only a line holding [" with a "] after it is a candidate for translation;
                         // every other line is copied unchanged and checked for a table opener.
                         if (line.Contains("[\"") && line.IndexOf("\"]", line.IndexOf("[\"") + "[\"".Length) >= 0)
@@ -153,7 +152,7 @@ namespace POBModParserCN
                             }
                         }else
                         {
-                            sw_parser.Write(toWrite + "\n");
+                            sw_parser.Write(line + "\n");
                             // Each side-list block is wrapped in these markers so the inserted
                             // lines can be found in the output; the block is written right after
                             // the line that opens the table.
